@@ -1,6 +1,7 @@
 using System;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
+using WINBIO;
 
 namespace PrebootManager
 {

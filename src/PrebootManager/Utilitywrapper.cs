@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
@@ -192,6 +193,31 @@ namespace PrebootManager
                 
             }
             return fingerpos;
+        }
+
+        /// <summary>
+        /// Lists the enrollments on g_mUnitId of every user profile on this machine: one entry per
+        /// enrolled finger, with UserName holding the owner's SID string.
+        /// </summary>
+        public static List<EnrolledUsers> GetEnrolledUsers()
+        {
+            List<EnrolledUsers> users = new List<EnrolledUsers>();
+
+            // The profile list is read through the 64-bit view, so a 32-bit process sees it too.
+            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            using (RegistryKey profileList = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList"))
+            {
+                foreach (string sid in profileList.GetSubKeyNames())
+                {
+                    int count = 0;
+                    ListEnrolledFingers(ref count, sid);
+                    for (int finger = 0; finger < count; finger++)
+                    {
+                        users.Add(new EnrolledUsers() { UserName = sid });
+                    }
+                }
+            }
+            return users;
         }
 
         /// <summary>
@@ -819,6 +845,136 @@ namespace PrebootManager
             return hr;
 
 
+        }
+
+        /// <summary>
+        /// Reads the PBA flag of the touch sensor at g_mUnitId into isPbaSet. It returns the last
+        /// HRESULT seen.
+        /// </summary>
+        public static uint GetPBAState()
+        {
+            return CommonData(SYNA_COMMON_DATA_ID_PBA, null, ref isPbaSet);
+        }
+
+        /// <summary>
+        /// Reads the SSO flag of the touch sensor at g_mUnitId into isSsoSet. It returns the last
+        /// HRESULT seen.
+        /// </summary>
+        public static uint GetSSOState()
+        {
+            return CommonData(SYNA_COMMON_DATA_ID_SSO, null, ref isSsoSet);
+        }
+
+        /// <summary>
+        /// Sets the SSO flag of the touch sensor at g_mUnitId to SYNA_COMMON_PROPERTY_STATE_ON or
+        /// _OFF; isSsoSet records it when the sensor took it.
+        /// </summary>
+        public static uint SetSSOState(uint state)
+        {
+            return CommonData(SYNA_COMMON_DATA_ID_SSO, state, ref isSsoSet);
+        }
+
+        /// <summary>
+        /// Reads (state null) or sets one common-data property of the touch sensor at g_mUnitId,
+        /// in the same sequence as GetPBAStateRaptor. The send buffer holds the property id as a
+        /// uint, followed by the state byte when setting; the receive buffer holds the state read.
+        /// After a successful control call isSet records the state set, or the state read when it
+        /// is ON or OFF. It returns the last HRESULT seen.
+        /// </summary>
+        private unsafe static uint CommonData(uint propertyId, uint? state, ref bool isSet)
+        {
+            uint hr = 0;
+            IntPtr pSession = IntPtr.Zero;
+
+            // Enumeration runs before the session opens so that g_mUnitId is current when it is
+            // used for the lock.
+            UtilityWrapper.NumberofSensors();
+
+            hr = WinBioAPIS.WinBioOpenSession(
+                WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FINGERPRINT,
+                WINBIO_POOL_TYPE.WINBIO_POOL_SYSTEM,
+                WINBIO_SESSION_FLAGS.WINBIO_FLAG_MAINTENANCE,
+                IntPtr.Zero,
+                0,
+                IntPtr.Zero,
+                ref pSession);
+            if (hr != 0)
+            {
+                if (hr == 0x80098032)
+                {
+                    UtilityWrapper.gbiometrics_disabled = true;
+                }
+            }
+            else
+            {
+                hr = WinBioAPIS.WinBioLockUnit(pSession, g_mUnitId);
+                PreBoootManager.OutputDebugString("Common data " + propertyId + ", winbiolock unit returns: " + hr);
+
+                if (hr == 0)
+                {
+                    int pcbBytes = 0;
+                    uint pOperationStatus = 0;
+                    byte[] payloadSend = new byte[state.HasValue ? sizeof(uint) + SYNA_LED_PBA_COMMON_DATA_SIZE : sizeof(uint)];
+                    byte[] payloadRecv = new byte[SYNA_LED_PBA_COMMON_DATA_SIZE];
+
+                    BitConverter.GetBytes(propertyId).CopyTo(payloadSend, 0);
+                    if (state.HasValue)
+                    {
+                        payloadSend[sizeof(uint)] = (byte)state.Value;
+                    }
+
+                    fixed (byte* pPayloadSend = payloadSend, pPayloadRecv = payloadRecv)
+                    {
+                        hr = WinBioAPIS.WinBioControlUnit(
+                            pSession,
+                            g_mUnitId,
+                            WINBIO_COMPONENT.WINBIO_COMPONENT_SENSOR,
+                            state.HasValue ? SYNA_CONTROL_UNIT_SET_COMMON_DATA : SYNA_CONTROL_UNIT_GET_COMMON_DATA,
+                            (IntPtr)pPayloadSend,
+                            payloadSend.Length,
+                            (IntPtr)pPayloadRecv,
+                            payloadRecv.Length,
+                            ref pcbBytes,
+                            ref pOperationStatus);
+                    }
+                    PreBoootManager.OutputDebugString("Common data " + propertyId + ", control unit returns: " + hr + ", state: " + (state.HasValue ? state.Value : payloadRecv[0]));
+
+                    if (hr == 0)
+                    {
+                        if (state.HasValue)
+                        {
+                            isSet = (state.Value == SYNA_COMMON_PROPERTY_STATE_ON);
+                        }
+                        else if (payloadRecv[0] == SYNA_COMMON_PROPERTY_STATE_ON)
+                        {
+                            isSet = true;
+                        }
+                        else if (payloadRecv[0] == SYNA_COMMON_PROPERTY_STATE_OFF)
+                        {
+                            isSet = false;
+                        }
+                    }
+
+                    hr = WinBioAPIS.WinBioUnlockUnit(pSession, g_mUnitId);
+                }
+                else
+                {
+                    PreBoootManager.OutputDebugString("Failed to lock fingerprint sensor");
+                    if (hr == 0x80098007)
+                    {
+                        WinBioAPIS.WinBioCloseSession(pSession);
+                        pSession = IntPtr.Zero;
+                        return hr;
+                    }
+                }
+            }
+
+            if (pSession != IntPtr.Zero)
+            {
+                hr = WinBioAPIS.WinBioCloseSession(pSession);
+                pSession = IntPtr.Zero;
+            }
+            return hr;
         }
 
     }
