@@ -875,6 +875,15 @@ namespace PrebootManager
         }
 
         /// <summary>
+        /// Sets the PBA flag of the touch sensor at g_mUnitId to SYNA_COMMON_PROPERTY_STATE_ON or
+        /// _OFF; isPbaSet records it when the sensor took it.
+        /// </summary>
+        public static uint SetPBAState(uint pbaState)
+        {
+            return CommonData(SYNA_COMMON_DATA_ID_PBA, pbaState, ref isPbaSet);
+        }
+
+        /// <summary>
         /// Reads (state null) or sets one common-data property of the touch sensor at g_mUnitId,
         /// in the same sequence as GetPBAStateRaptor. The send buffer holds the property id as a
         /// uint, followed by the state byte when setting; the receive buffer holds the state read.
