@@ -20,9 +20,9 @@ namespace PrebootManager
         internal WINBIO_IDENTITY _identity;
 
         /// <summary>
-        /// Any failure leaves the object half filled, for example when the SID has no account and
-        /// Translate throws. Callers must allow for null SID, AccountName and TemplateGUID. If the
-        /// SID bytes cannot be copied, only _identity is set.
+        /// Any failure leaves the object half filled: when the SID has no account and Translate
+        /// throws, only AccountName stays null. Callers must allow for null SID, AccountName and
+        /// TemplateGUID. If the SID bytes cannot be copied, only _identity is set.
         /// </summary>
         unsafe internal
         Identity(
@@ -40,11 +40,11 @@ namespace PrebootManager
                 {
 
                     _SID = GetSidString(_id);
-                    _accountName = GetAccountNameFromSid(_id);
                     _templateGuid = i.TemplateGuid.ToString();
                     _logged = l;
                     _enrollment = e;
                     _unitIdUsed = u;
+                    _accountName = GetAccountNameFromSid(_id);
                 }
             }
             catch (Exception)

@@ -71,8 +71,8 @@ namespace PrebootManager
         /// </summary>
         List<EnrolledUsers> enroll_users = new List<EnrolledUsers>();
         /// <summary>
-        /// Parallel to the grid rows, in the same order, so a selected row index reads the SID from
-        /// here.
+        /// Parallel to the grid's ItemsSource, in the same order, so the selected item's index in
+        /// that list reads the SID from here whatever order the grid is sorted in.
         /// </summary>
         List<EnrolledUsers> enrolllist = new List<EnrolledUsers>();
         
@@ -215,10 +215,11 @@ namespace PrebootManager
             // Enabled on each pass and disabled again below when no fingers are found.
             Rem_tmp_btn.IsEnabled = true;
 
-            // With no sensor the grid keeps its previous contents.
+            // With no sensor the grid is emptied, in step with the SID list.
             if (sensorCount == 0)
             {
                MessageBox.Show("Please connect fingerprint sensor", title);
+               enrolledusers.ItemsSource = enrollUser;
                return;
             }
 
@@ -326,6 +327,7 @@ namespace PrebootManager
                         {
 
                               string UserRoamingDomain = string.Empty;
+                              machineName = string.Empty;
                               try
 
                               { 
@@ -435,7 +437,7 @@ namespace PrebootManager
                 }
                 // IndexOf returns -1 when nothing is selected, and sidString then keeps its old
                 // value.
-                selectedRow = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+                selectedRow = ((IList<EnrolledUsers>)dataGrid.ItemsSource).IndexOf((EnrolledUsers)dataGrid.SelectedItem);
 
                 if (selectedRow >= 0)
                 {

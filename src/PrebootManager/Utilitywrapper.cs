@@ -103,6 +103,7 @@ namespace PrebootManager
                 // how many of those bytes are in use.
                 NativeAPIs.CopySid(68, new IntPtr(Identity.AccountSid.Data), pSID);
                 Identity.AccountSid.Size = NativeAPIs.GetLengthSid(pSID);
+                NativeAPIs.LocalFree(pSID);
                 Identity.Type = WINBIO_IDENTITY_TYPE.WINBIO_ID_TYPE_SID;
             }
             catch (Exception ex)
@@ -400,8 +401,8 @@ namespace PrebootManager
 
         /// <summary>
         /// Deletes one finger's template for the given SID on g_mUnitId. It returns the delete
-        /// HRESULT, or 0 if the session could not be opened or an exception was thrown, so 0 alone
-        /// does not prove a deletion happened.
+        /// HRESULT, or the open HRESULT if the session could not be opened, or 0 if an exception
+        /// was thrown, so 0 alone does not prove a deletion happened.
         /// </summary>
         public static uint DeleteTemplate(int fingernum, string SID)
         {
@@ -426,6 +427,7 @@ namespace PrebootManager
                     {
                         gbiometrics_disabled = true;
                     }
+                    return_value = hr;
                 }
                 else
                 {
@@ -540,7 +542,8 @@ namespace PrebootManager
 
         /// <summary>
         /// Deletes every template on g_mUnitId by combining a wildcard identity with the "any"
-        /// subfactor. Like DeleteTemplate, it returns 0 when the session fails to open.
+        /// subfactor. Like DeleteTemplate, it returns the open HRESULT when the session fails to
+        /// open.
         /// </summary>
         public static uint EraseAll()
         {
@@ -565,6 +568,7 @@ namespace PrebootManager
                     {
                         gbiometrics_disabled = true;
                     }
+                    return_val = hr;
                 }
                 else
                 {
@@ -618,7 +622,10 @@ namespace PrebootManager
             foreach (ManagementObject obj in objMgmntCollection)
             {
                 StringSID = obj["SID"].ToString();
+                obj.Dispose();
             }
+            objMgmntCollection.Dispose();
+            objSearcher.Dispose();
 
             return StringSID;
         }

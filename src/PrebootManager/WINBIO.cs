@@ -107,7 +107,8 @@ namespace WINBIO
     }
 
     /// <summary>
-    /// The advapi32 SID calls that build a SID-type identity.
+    /// The advapi32 SID calls that build a SID-type identity, and the kernel32 LocalFree that
+    /// releases the SID that ConvertStringSidToSid allocates.
     /// </summary>
     public class NativeAPIs
     {
@@ -125,5 +126,9 @@ namespace WINBIO
         [System.Runtime.InteropServices.DllImport("advapi32.dll", EntryPoint = "GetLengthSid")]
         public static extern uint GetLengthSid(
             IntPtr Sid);
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "LocalFree")]
+        public static extern IntPtr LocalFree(
+            IntPtr hMem);
     }
 }
