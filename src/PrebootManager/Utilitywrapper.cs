@@ -783,8 +783,8 @@ namespace PrebootManager
                     uint pPayloadRecv = 0;
                     uint pPayloadSend = 0;
 
-                    uint* pPayloadRecvTemp = &pPayloadSend;
-                    uint* pPayloadSendTemp = &pPayloadRecv;
+                    uint* pPayloadSendTemp = &pPayloadSend;
+                    uint* pPayloadRecvTemp = &pPayloadRecv;
                     uint pFinalPayload = 0;
 
                     hr = WinBioAPIS.WinBioControlUnit(
@@ -792,10 +792,10 @@ namespace PrebootManager
                         UtilityWrapper.g_rUnitId,
                         WINBIO_COMPONENT.WINBIO_COMPONENT_SENSOR,
                         UtilityWrapper.IOCTL_BIOMETRIC_VAL_GET_PBA_FLAG,
-                        (IntPtr)pPayloadRecvTemp,
-                        Marshal.SizeOf<uint>(pPayloadRecv),
-                        (IntPtr)(pPayloadSendTemp),
+                        (IntPtr)pPayloadSendTemp,
                         Marshal.SizeOf<uint>(pPayloadSend),
+                        (IntPtr)(pPayloadRecvTemp),
+                        Marshal.SizeOf<uint>(pPayloadRecv),
                         ref pcbBytes,
                         ref pOperationStatus);
                     if (hr != 0)
@@ -807,11 +807,10 @@ namespace PrebootManager
                         PreBoootManager.OutputDebugString("Successfully get PBA state");
                     }
 
-                    // The flag is read from the variable pointed to by pPayloadSendTemp, which is
-                    // the one passed as the receive buffer. The read happens even when the control
-                    // call failed, in which case the value is still the initial 0 and isRaptPbaSet
-                    // is set to false.
-                    pFinalPayload = *pPayloadSendTemp;//the result should be in here                
+                    // The flag is read from the receive buffer. The read happens even when the
+                    // control call failed, in which case the value is still the initial 0 and
+                    // isRaptPbaSet is set to false.
+                    pFinalPayload = *pPayloadRecvTemp;//the result should be in here                
                     PreBoootManager.OutputDebugString("Get pba state, commonData: " + pFinalPayload);
                     if (pFinalPayload == 0)
                     {
