@@ -121,8 +121,7 @@ namespace PrebootManager
             {
                 try
                 {
-                    UInt32 ret = 99;
-                    ret = UtilityWrapper.DeleteTemplate ((byte) 0xFF, sidString);
+                    UInt32 ret = UtilityWrapper.DeleteTemplate(0xFF, sidString);
                     if (ret == 0)
                     {
                         MessageBox.Show("User Enrolled Templates deleted successfully", "Pre-boot Manager");

@@ -319,7 +319,6 @@ namespace PrebootManager
             uint hr = 0;
             // This is reset on every call, so the flag only reflects the most recent enumeration.
             gbiometrics_disabled = false;
-            string[] deviceType = new string[10];
             IntPtr temppUnitSchema = IntPtr.Zero;
 
             try
@@ -362,7 +361,7 @@ namespace PrebootManager
                         WINBIO_UNIT_SCHEMA Sensor = (WINBIO_UNIT_SCHEMA)System.Runtime.InteropServices.Marshal.PtrToStructure(temppUnitSchema, typeof(WINBIO_UNIT_SCHEMA));
 
 
-                        sensors[i] = (BioSensorInfo)Sensor;
+                        sensors[i] = Sensor;
                         // isDualDevices is only ever set to true here, never cleared, so it stays
                         // true after a second sensor has been seen once.
                         if (Count > 1)
