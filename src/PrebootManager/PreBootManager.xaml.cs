@@ -37,7 +37,7 @@ namespace PrebootManager
         /// Status the state queries return while an enrollment is under way; the tool exits rather
         /// than change state mid-enrollment.
         /// </summary>
-        private const UInt32 WINBIO_E_ENROLLMENT_IN_PROGRESS = 0x80098007;
+        internal const UInt32 WINBIO_E_ENROLLMENT_IN_PROGRESS = 0x80098007;
 
        [DllImport("kernel32.dll", EntryPoint = "OutputDebugString", SetLastError = true)]
        public static extern void OutputDebugString(string lpoutputstring);

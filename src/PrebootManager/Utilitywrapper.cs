@@ -718,7 +718,7 @@ namespace PrebootManager
                     // For this specific lock failure the method closes the session and returns
                     // that HRESULT right away. Other lock failures fall through to the common
                     // close, which overwrites hr with the close result.
-                    if (hr == 0x80098007)
+                    if (hr == PreBoootManager.WINBIO_E_ENROLLMENT_IN_PROGRESS)
                     {
                         WinBioAPIS.WinBioCloseSession(pSession);
                         pSession = IntPtr.Zero;
@@ -833,7 +833,7 @@ namespace PrebootManager
                 else
                 {
                     PreBoootManager.OutputDebugString("Failed to lock fingerprint sensor");
-                    if (hr == 0x80098007)
+                    if (hr == PreBoootManager.WINBIO_E_ENROLLMENT_IN_PROGRESS)
                     {
                         WinBioAPIS.WinBioCloseSession(pSession);
                         pSession = IntPtr.Zero;
@@ -974,7 +974,7 @@ namespace PrebootManager
                 else
                 {
                     PreBoootManager.OutputDebugString("Failed to lock fingerprint sensor");
-                    if (hr == 0x80098007)
+                    if (hr == PreBoootManager.WINBIO_E_ENROLLMENT_IN_PROGRESS)
                     {
                         WinBioAPIS.WinBioCloseSession(pSession);
                         pSession = IntPtr.Zero;
