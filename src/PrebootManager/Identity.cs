@@ -26,24 +26,24 @@ namespace PrebootManager
         /// </summary>
         unsafe internal
         Identity(
-            WINBIO_IDENTITY i,
-            bool l,
-            FingerPos e,
-            UInt32 u
+            WINBIO_IDENTITY identity,
+            bool logged,
+            FingerPos enrollment,
+            UInt32 unitIdUsed
         )
         {
             try
             {
-                _identity = i;
-                byte[] _id = PtrByteToByteArray(i.AccountSid.Data, i.AccountSid.Size);
+                _identity = identity;
+                byte[] _id = PtrByteToByteArray(identity.AccountSid.Data, identity.AccountSid.Size);
                 if (_id != null)
                 {
 
                     _SID = GetSidString(_id);
-                    _templateGuid = i.TemplateGuid.ToString();
-                    _logged = l;
-                    _enrollment = e;
-                    _unitIdUsed = u;
+                    _templateGuid = identity.TemplateGuid.ToString();
+                    _logged = logged;
+                    _enrollment = enrollment;
+                    _unitIdUsed = unitIdUsed;
                     _accountName = GetAccountNameFromSid(_id);
                 }
             }
