@@ -325,34 +325,34 @@ namespace PrebootManager
                         foreach (var result in _query)
                         {
 
-                              string UserRoamingDomain = string.Empty;
+                              string fullName = string.Empty;
                               machineName = string.Empty;
                               try
 
                               { 
                                   // Translate gives "MACHINE\name"; the two parts feed
                                   // NetUserGetInfo to look up the full name.
-                                  UserRoamingDomain = new SecurityIdentifier(result.UserName).Translate(typeof(NTAccount)).ToString();
-                                  machineName = UserRoamingDomain.Split('\\')[0];
+                                  fullName = new SecurityIdentifier(result.UserName).Translate(typeof(NTAccount)).ToString();
+                                  machineName = fullName.Split('\\')[0];
                                   // This local is separate from the static userName that holds the
                                   // selected row.
-                                  string userName = UserRoamingDomain.Split('\\')[1];
-                                  UserRoamingDomain = GetCurrentUserName(machineName, userName);
+                                  string userName = fullName.Split('\\')[1];
+                                  fullName = GetCurrentUserName(machineName, userName);
                               }
                               catch
                               {
-                                  UserRoamingDomain = "Unknown";
+                                  fullName = "Unknown";
                               }
                               // Also catches a null full name, which GetCurrentUserName returns as
                               // is.
-                              if (string.IsNullOrEmpty(UserRoamingDomain))
+                              if (string.IsNullOrEmpty(fullName))
                               {
-                                    UserRoamingDomain = "Unknown";
+                                    fullName = "Unknown";
                                }
 
                                // Both lists are appended in the same order so row indices stay
                                // aligned.
-                               enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + UserRoamingDomain, EnrolledFingers = result.Count });
+                               enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + fullName, EnrolledFingers = result.Count });
 
                                enrolllist.Add(new EnrolledUsers() { UserName = result.UserName, EnrolledFingers = result.Count });
 
@@ -375,12 +375,12 @@ namespace PrebootManager
                     // WindowsIdentity.Name has the form "MACHINE\name".
                     string machineName = WindowsIdentity.GetCurrent().Name.Split('\\')[0];
                     string _userName = WindowsIdentity.GetCurrent().Name.Split('\\')[1];
-                    string UserRoamingDomain = GetCurrentUserName(machineName, _userName);
+                    string fullName = GetCurrentUserName(machineName, _userName);
 
 
                     if (count > 0)
                     {
-                        enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + UserRoamingDomain, EnrolledFingers = count });
+                        enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + fullName, EnrolledFingers = count });
                         enrolllist.Add(new EnrolledUsers() { UserName = sidValue.ToString(), EnrolledFingers = count });
                     }
 
@@ -399,11 +399,11 @@ namespace PrebootManager
                 UtilityWrapper.ListEnrolledFingers(ref count, sidValue.ToString());
                 string machineName = WindowsIdentity.GetCurrent().Name.Split('\\')[0];
                 string userName = WindowsIdentity.GetCurrent().Name.Split('\\')[1];
-                string UserRoamingDomain = GetCurrentUserName(machineName, userName);
+                string fullName = GetCurrentUserName(machineName, userName);
 
                 if (count > 0)
                 {
-                    enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + UserRoamingDomain, EnrolledFingers = count });
+                    enrollUser.Add(new EnrolledUsers() { UserName = machineName + "\\" + fullName, EnrolledFingers = count });
                     enrolllist.Add(new EnrolledUsers() { UserName = sidValue.ToString(), EnrolledFingers = count });
                 }
                 else
